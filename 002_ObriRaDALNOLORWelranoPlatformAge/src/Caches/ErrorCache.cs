@@ -80,9 +80,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Caches
 		{
 			try
 			{
-				Errors = serializer.Deserialize() as SignableErrors;
-				if (serializer != null)
-					ThrowIfSignatureViolated(Errors);
+				var restored = serializer.Deserialize() as SignableErrors;
+				ThrowIfSignatureViolated(restored);
+				Errors = restored;
 			}
 			catch (Exception e)
 			{

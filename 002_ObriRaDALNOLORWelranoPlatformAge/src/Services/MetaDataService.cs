@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.Exceptions;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Incidents;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 

@@ -46,6 +46,8 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             this.agentToCloudConnector = agentToCloudConnector;
         }
 
+        internal IDeviceController DeviceController => deviceController;
+
         internal TelemetryDataService TelemetryDataService
         {
             get

@@ -7,7 +7,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 {
     /// <summary>
     /// Timer instances are static, so every TimersService instance starts, stops and fires the same
-    /// four timers.
+    /// five timers.
     /// </summary>
     class TimersService : Service
     {
@@ -40,6 +40,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
         private static IControllableTimer syncChamberListTimer;
         private static IControllableTimer eventsTimer;
         private static IControllableTimer coldDataTimer;
+        private static IControllableTimer hotDataTimer;
         private static IControllableTimer benchmarkTimer;
 
         /// <summary>
@@ -82,6 +83,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             if (timerName == TimerNames.all || timerName == TimerNames.cold)
             {
                 coldDataTimer?.Stop();
+                hotDataTimer?.Stop();
             }
 
             // Benchmark is not part of "all"; it must be named on its own to stop it.
@@ -113,6 +115,8 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             {
                 coldDataTimer = new ScheduleArchivingTimer(serviceContainer.TelemetryDataService, logger, deviceController);
                 coldDataTimer.Start();
+                hotDataTimer = new TelemetryHotDataTimer(appConfiguration, serviceContainer, logger, deviceController);
+                hotDataTimer.Start();
             }
 
             // Benchmark is excluded from "all" here too.
@@ -158,6 +162,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
                 }
 
                 coldDataTimer.FireOnce();
+                (hotDataTimer ??= new TelemetryHotDataTimer(appConfiguration, serviceContainer, logger, deviceController)).FireOnce();
             }
 
             // As with start and stop, "all" does not fire the benchmark timer.
@@ -175,6 +180,6 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
         /// <summary>
         /// Ignores the benchmark timer; a timer that was never created counts as disabled.
         /// </summary>
-        public static bool TimersEnabled => (syncChamberListTimer?.Enabled ?? false) || (eventsTimer?.Enabled ?? false) || (coldDataTimer?.Enabled ?? false);
+        public static bool TimersEnabled => (syncChamberListTimer?.Enabled ?? false) || (eventsTimer?.Enabled ?? false) || (coldDataTimer?.Enabled ?? false) || (hotDataTimer?.Enabled ?? false);
     }
 }

@@ -4,7 +4,7 @@ using System.Timers;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Services;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.Services.DeviceService;
+using static ObriRa.DALNOLOR.WelranoPlatformAgent.Services.DeviceService;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 using Timer = System.Timers.Timer;
 

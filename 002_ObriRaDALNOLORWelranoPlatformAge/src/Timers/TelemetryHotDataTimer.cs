@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Services;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.Services.TelemetryDataService;
+using static ObriRa.DALNOLOR.WelranoPlatformAgent.Services.TelemetryDataService;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config.IO;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 

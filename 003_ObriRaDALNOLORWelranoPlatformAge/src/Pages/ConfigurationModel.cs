@@ -207,10 +207,15 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Web.Pages
 			{
 				var token = HttpContext.Session.GetString(SessionKeyWebApiToken);
 
-				var baseAddress = uriBuilder.GetWebApiUrl(gatewayRootService.AppConfiguration.AppSettings.DeploymentStage);
+				var webApiUrl = gatewayRootService.AppConfiguration.AppSettings.WebApiUrl;
+				var baseAddress = string.IsNullOrEmpty(webApiUrl) ? uriBuilder.GetWebApiUrl(gatewayRootService.AppConfiguration.AppSettings.DeploymentStage) : webApiUrl;
 				client.BaseAddress = new Uri(baseAddress);
-				// The session token is sent as-is as the Authorization header value.
-				client.DefaultRequestHeaders.Add("Authorization", token);
+				// The session token is sent as-is as the Authorization header value; without a token
+				// the header is left out, and the web API answers that the user is not authorized.
+				if (token != null)
+				{
+					client.DefaultRequestHeaders.Add("Authorization", token);
+				}
 
 				// The id sits in a GraphQL string inside a JSON string, so it must go through
 				// EscapeQueryValue.
@@ -268,7 +273,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Web.Pages
 
 		private void LogRegistrationError(string gatewayId, string message, object context = null)
 		{
-			gatewayRootService.Logger.Log("Web", LogLevel.Warning,
+			gatewayRootService.Logger.Log("Web", LogLevel.Warn,
 				$"Error registering gateway {gatewayId}: {message}", context);
 		}
 

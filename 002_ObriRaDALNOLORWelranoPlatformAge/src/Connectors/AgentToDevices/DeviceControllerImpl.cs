@@ -11,7 +11,6 @@ using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel.Measurements;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel.Profiles;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Incidents;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Incidents.Warnings;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.Properties;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.States;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config;
@@ -557,13 +556,13 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
                 // never throws, so the catch does not change that result.
                 switch ((MSG_TYPE)errorClass)
                 {
-                    case MSG_TYPE.MSG_ERROR:
-                    case MSG_TYPE.MSG_OEMERROR:
+                    case MSG_TYPE.ALARM:
+                    case MSG_TYPE.ALARM_SIMPATI:
                         return Severity.Alarm;
-                    case MSG_TYPE.MSG_WARNING:
-                    case MSG_TYPE.MSG_OEMWARNING:
+                    case MSG_TYPE.WARNING:
+                    case MSG_TYPE.WARNING_SIMPATI:
                         return Severity.Warning;
-                    case MSG_TYPE.MSG_INFO:
+                    case MSG_TYPE.INFO:
                         return Severity.Info;
                 }
             }

@@ -110,7 +110,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
             // deadlock.
             foreach (var chamber in chambersOnline)
             {
-                logger.Log("Agent2Devices", Utils.Logging.LogLevel.Debug, "Simpati offline. Invoke changed connection for device " + chamber.DeviceId + ".");
+                logger.Log("Agent2Devices", LogLevel.Debug, "Simpati offline. Invoke changed connection for device " + chamber.DeviceId + ".");
                 ChambersWithChangedConnections?.Invoke(this, chamber);
             }
         }
@@ -237,7 +237,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
             foreach (var chamber in changes.ChambersWithChangedConnections)
             {
                 var trueOrFalse = chamber.Connected ? "online" : "offline";
-                logger.Log("Agent2Devices", Utils.Logging.LogLevel.Debug, "Chamber " + trueOrFalse + ". Invoke changed connection for device " + chamber.DeviceId + ".");
+                logger.Log("Agent2Devices", LogLevel.Debug, "Chamber " + trueOrFalse + ". Invoke changed connection for device " + chamber.DeviceId + ".");
                 ChambersWithChangedConnections?.Invoke(this, chamber);
             }
                 

@@ -2,7 +2,7 @@ using System;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Services;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.Services.TelemetryDataService;
+using static ObriRa.DALNOLOR.WelranoPlatformAgent.Services.TelemetryDataService;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 using Timer = System.Timers.Timer;
 

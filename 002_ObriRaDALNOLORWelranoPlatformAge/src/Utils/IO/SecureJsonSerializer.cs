@@ -1,6 +1,4 @@
 using System;
-using CommonHelpers;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.Cryptography;
 
 namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.IO
 {

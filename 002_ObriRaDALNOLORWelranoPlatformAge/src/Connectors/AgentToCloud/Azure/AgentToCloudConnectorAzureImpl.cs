@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.ProcessHandler;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Health;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.ServerCommandDeserialization;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Json;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;

@@ -23,6 +23,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config.Model
         /// </summary>
         public NetworkSettings SimServ { get; set; }
         public ProxySettings Proxy { get; set; }
+        public string WebApiUrl { get; set; }
         /// <summary>
         /// Interval of the monitoring timer; zero or less gives a timer interval the timer class
         /// rejects.

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.JsonObjects;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel.RegisteredDevices;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.TestApps;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 

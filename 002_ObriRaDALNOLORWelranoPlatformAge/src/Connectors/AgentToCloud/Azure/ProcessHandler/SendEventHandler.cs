@@ -1,5 +1,4 @@
 using Microsoft.Azure.Devices.Client;
-using Microsoft.Azure.Devices.Shared;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,0 +1,9 @@
+namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Incidents
+{
+    public enum AgentIncidentLevel
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

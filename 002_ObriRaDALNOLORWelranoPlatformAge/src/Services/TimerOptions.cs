@@ -1,0 +1,9 @@
+namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
+{
+    internal enum TimerOptions
+    {
+        start,
+        stop,
+        once
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObriRa.DALNOLOR.WelranoPlatformAgent.States
+{
+    public enum ConnectionState
+    {
+        Disconnected,
+        Connected
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils
+{
+    public interface IDateTimeProvider
+    {
+        DateTime Now { get; }
+        DateTime UtcNow { get; }
+    }
+}

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices.SimServ;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel.Profiles;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Incidents;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.States;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config.IO;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config.Model;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
+using Xunit;
+using LogLevel = ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging.LogLevel;
+
+namespace ObriRa.DALNOLOR.Tests
+{
+    public class DevicesTests
+    {
+        private readonly Logger logger = new Logger(new NoLogging());
+        private readonly ActiveIncidents incidents;
+
+        public DevicesTests()
+        {
+            incidents = new ActiveIncidents(new DateTimeProvider(), logger);
+        }
+
+        [Fact]
+        public void ChangesBetweenTwoScansAreFound()
+        {
+            var input = new DeviceChanges.CalculateChangesInput
+            {
+                InitialGateway = NewGateway("4.5"),
+                FinalGateway = NewGateway("4.6"),
+                InitialChambers = ByIndex(NewChamber(1, "A"), NewChamber(2, "B"), NewChamber(3, "C"), NewChamber(4, "D"), NewChamber(5, "E")),
+                // E's index now holds another chamber (G): E is removed and G added.
+                FinalChambers = ByIndex(NewChamber(1, "A"), NewChamber(2, "B", connected: false), NewChamber(3, "C", name: "renamed"),
+                    NewChamber(4, "D", profileName: "Humidity"), NewChamber(5, "G"), NewChamber(6, "F"))
+            };
+
+            var changes = new DeviceChanges().CalculateChanges(input);
+
+            Assert.Equal(new[] { "F", "G" }, changes.ChambersAdded.Select(c => c.DeviceId).OrderBy(id => id));
+            Assert.Equal("E", Assert.Single(changes.ChambersRemoved).DeviceId);
+            Assert.Equal("B", Assert.Single(changes.ChambersWithChangedConnections).DeviceId);
+            Assert.Equal("C", Assert.Single(changes.ChambersWithChangedMetaData).DeviceId);
+            Assert.Equal("D", Assert.Single(changes.ChambersWithChangedProfiles).DeviceId);
+            Assert.True(changes.GatewayMetaDataChanged);
+        }
+
+        [Fact]
+        public void UnusableAndDuplicateSerialsFallBackAndUnsupportedChambersAreLeftOut()
+        {
+            var chambers = new[] { ("CC-1", 28600), (" ", 28600), ("CC-1", 28600), ("CC-9", 1) };
+            using var server = new FakeSimServ(request => Answer(request, chambers));
+            using var connector = NewConnector(server.Port);
+            var controller = NewController(connector);
+            WaitFor(() => controller.GatewayReady);
+
+            var result = controller.GetChambers();
+
+            Assert.Equal(new[] { 1, 2, 3 }, result.Select(c => c.Index));
+            Assert.Equal("CC-1", result[0].DeviceId);
+            Assert.False(result[0].SerialNumber.FallbackUsed);
+            Assert.Matches("^SIM-1-.+-2$", result[1].DeviceId);
+            Assert.Matches("^SIM-1-.+-3$", result[2].DeviceId);
+            var profile = Assert.IsType<ControlledValueProfile>(Assert.Single(result[0].Profiles));
+            Assert.Equal(("CV_1", "°C"), (profile.UniqueId, profile.Unit));
+            Assert.Equal(
+                new[] { "200_CHAMBER_NOT_SUPPORTED_4", "201_CHAMBER_SERIAL_NOT_SUPPORTED_2", "202_CHAMBER_SERIAL_CONFLICT_3" },
+                incidents.Incidents.Keys.Select(k => k.ToString()).OrderBy(k => k));
+        }
+
+        [Fact]
+        public void UnreadableAnswerThrowsProtocolException()
+        {
+            using var server = new FakeSimServ(request => "no json");
+            using var connector = NewConnector(server.Port);
+            var controller = NewController(connector);
+            WaitFor(() => controller.GatewayReady);
+
+            Assert.Throws<ProtocolException>(() => connector.GetInstallationInfo());
+        }
+
+        [Fact]
+        public void LostSimServBecomesIncidentAndClearsOnReconnect()
+        {
+            var disconnected = new AgentIncidentKey(AgentIncidentCode.SIMPATI_IS_DISCONNECTED);
+            using var server = new FakeSimServ(request => Answer(request, new[] { ("CC-1", 28600) }));
+            using var connector = NewConnector(server.Port);
+            var states = new List<ConnectionState>();
+            connector.OnConnectionStateChanged += (sender, e) => states.Add(e.ConnectionState);
+            var devices = new PrefetchedDeviceData(NewController(connector), logger, incidents);
+            devices.Startup();
+            try
+            {
+                WaitFor(() => devices.GatewayReady && devices.GetChambers().Single().Connected);
+
+                server.Stop();
+                WaitFor(() => incidents.Incidents.ContainsKey(disconnected) && !devices.GatewayReady);
+                Assert.False(devices.GetChambers().Single().Connected);
+
+                server.Start();
+                WaitFor(() => !incidents.Incidents.ContainsKey(disconnected) && devices.GatewayReady);
+                Assert.Equal(new[] { ConnectionState.Connected, ConnectionState.Disconnected, ConnectionState.Connected }, states);
+            }
+            finally
+            {
+                devices.Shutdown();
+            }
+        }
+
+        private AgentToDevicesConnectorSimServImpl NewConnector(int port)
+        {
+            var settings = new AppSettings { SimServ = new NetworkSettings { Host = "127.0.0.1", Port = port } };
+            return new AgentToDevicesConnectorSimServImpl(new AppConfiguration(settings), logger);
+        }
+
+        private DeviceControllerImpl NewController(IAgentToDevicesConnector connector)
+        {
+            var settings = new AppSettings { SupportedControllerTypes = { 28600 } };
+            var gatewayConfiguration = new GatewayConfiguration(new ConfigFileProviderImpl(Path.Combine(Directory.CreateTempSubdirectory().FullName, "gatewaysettings.json")));
+            return new DeviceControllerImpl(connector, new AppConfiguration(settings), new HardwareIdFactory(gatewayConfiguration), logger, incidents);
+        }
+
+        /// <summary>
+        /// Answers in the SimServ wire format for the given chambers (serial, controller type),
+        /// each with one controlled value.
+        /// </summary>
+        private static string Answer(JObject request, (string Serial, int ControllerType)[] chambers)
+        {
+            var index = (int)request["chamber"];
+            object result = (string)request["cmd"] switch
+            {
+                "installation" => new { serialNumber = "SIM-1", numLicences = 4, versionNumber = "4.6", chamberUsageBitmask = new string('1', chambers.Length) },
+                "chamberInfo" => new { index, name = "Chamber", serialNumber = chambers[index - 1].Serial, controllerType = chambers[index - 1].ControllerType, numControllers = 1 },
+                "operatingInfo" => new { operatingMode = 2, operatingState = 1, connected = true },
+                "profile" => new { index = 1, name = "Temperature", unit = "°C" },
+                "measurement" => new { actualValue = 21.5, setPoint = 25.0 },
+                _ => null
+            };
+            return JsonConvert.SerializeObject(new { ok = result });
+        }
+
+        private static Gateway NewGateway(string simpatiVersion) =>
+            new Gateway(new GatewaySerialNumber("SIM-1", "hw"), 2, 4, new Versions { SimpatiVersion = simpatiVersion });
+
+        private static Chamber NewChamber(int index, string serial, bool connected = true, string name = "Chamber", string profileName = "Temperature") =>
+            new Chamber
+            {
+                Index = index,
+                SerialNumber = new ChamberSerialNumber(serial),
+                Name = name,
+                Connected = connected,
+                Profiles = { new ControlledValueProfile { Index = 1, Name = profileName, UniqueId = "CV_1" } }
+            };
+
+        private static Dictionary<int, Chamber> ByIndex(params Chamber[] chambers) => chambers.ToDictionary(c => c.Index);
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!Try(condition))
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        private static bool Try(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (InvalidOperationException)
+            {
+                // A collection changed by the agent's threads while it was read.
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// A TCP listener on 127.0.0.1 answering each request line with the given function; it can
+        /// be stopped (closing its connections) and started again on the same port.
+        /// </summary>
+        private class FakeSimServ : IDisposable
+        {
+            private readonly Func<JObject, string> answer;
+            private readonly List<TcpClient> clients = new List<TcpClient>();
+            private TcpListener listener;
+
+            public int Port { get; private set; }
+
+            public FakeSimServ(Func<JObject, string> answer)
+            {
+                this.answer = answer;
+                Start();
+            }
+
+            public void Start()
+            {
+                listener = new TcpListener(IPAddress.Loopback, Port);
+                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                var current = listener;
+                new Thread(() => Accept(current)) { IsBackground = true }.Start();
+            }
+
+            private void Accept(TcpListener current)
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var client = current.AcceptTcpClient();
+                        lock (clients)
+                        {
+                            clients.Add(client);
+                        }
+                        new Thread(() => Serve(client)) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception)
+                {
+                    // Stopped.
+                }
+            }
+
+            private void Serve(TcpClient client)
+            {
+                try
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        writer.WriteLine(answer(JObject.Parse(line)));
+                    }
+                }
+                catch (Exception)
+                {
+                    // Closed by Stop.
+                }
+            }
+
+            public void Stop()
+            {
+                listener.Stop();
+                lock (clients)
+                {
+                    clients.ForEach(client => client.Dispose());
+                    clients.Clear();
+                }
+            }
+
+            public void Dispose() => Stop();
+        }
+
+        private class NoLogging : ILoggingProvider
+        {
+            public void Log(string module, LogLevel logLevel, string message, object context = null)
+            {
+            }
+
+            public void LogTruncated(string module, LogLevel logLevel, string message, int maxChars)
+            {
+            }
+        }
+    }
+}
