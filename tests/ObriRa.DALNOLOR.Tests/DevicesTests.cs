@@ -1,13 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices.SimServ;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
@@ -19,6 +12,7 @@ using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config.IO;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Config.Model;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 using Xunit;
+using static ObriRa.DALNOLOR.Tests.Polling;
 using LogLevel = ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging.LogLevel;
 
 namespace ObriRa.DALNOLOR.Tests
@@ -60,7 +54,7 @@ namespace ObriRa.DALNOLOR.Tests
         public void UnusableAndDuplicateSerialsFallBackAndUnsupportedChambersAreLeftOut()
         {
             var chambers = new[] { ("CC-1", 28600), (" ", 28600), ("CC-1", 28600), ("CC-9", 1) };
-            using var server = new FakeSimServ(request => Answer(request, chambers));
+            using var server = new FakeSimServ(request => FakeSimServ.Answer(request, chambers));
             using var connector = NewConnector(server.Port);
             var controller = NewController(connector);
             WaitFor(() => controller.GatewayReady);
@@ -94,7 +88,7 @@ namespace ObriRa.DALNOLOR.Tests
         public void LostSimServBecomesIncidentAndClearsOnReconnect()
         {
             var disconnected = new AgentIncidentKey(AgentIncidentCode.SIMPATI_IS_DISCONNECTED);
-            using var server = new FakeSimServ(request => Answer(request, new[] { ("CC-1", 28600) }));
+            using var server = new FakeSimServ(request => FakeSimServ.Answer(request, new[] { ("CC-1", 28600) }));
             using var connector = NewConnector(server.Port);
             var states = new List<ConnectionState>();
             connector.OnConnectionStateChanged += (sender, e) => states.Add(e.ConnectionState);
@@ -131,25 +125,6 @@ namespace ObriRa.DALNOLOR.Tests
             return new DeviceControllerImpl(connector, new AppConfiguration(settings), new HardwareIdFactory(gatewayConfiguration), logger, incidents);
         }
 
-        /// <summary>
-        /// Answers in the SimServ wire format for the given chambers (serial, controller type),
-        /// each with one controlled value.
-        /// </summary>
-        private static string Answer(JObject request, (string Serial, int ControllerType)[] chambers)
-        {
-            var index = (int)request["chamber"];
-            object result = (string)request["cmd"] switch
-            {
-                "installation" => new { serialNumber = "SIM-1", numLicences = 4, versionNumber = "4.6", chamberUsageBitmask = new string('1', chambers.Length) },
-                "chamberInfo" => new { index, name = "Chamber", serialNumber = chambers[index - 1].Serial, controllerType = chambers[index - 1].ControllerType, numControllers = 1 },
-                "operatingInfo" => new { operatingMode = 2, operatingState = 1, connected = true },
-                "profile" => new { index = 1, name = "Temperature", unit = "°C" },
-                "measurement" => new { actualValue = 21.5, setPoint = 25.0 },
-                _ => null
-            };
-            return JsonConvert.SerializeObject(new { ok = result });
-        }
-
         private static Gateway NewGateway(string simpatiVersion) =>
             new Gateway(new GatewaySerialNumber("SIM-1", "hw"), 2, 4, new Versions { SimpatiVersion = simpatiVersion });
 
@@ -164,108 +139,6 @@ namespace ObriRa.DALNOLOR.Tests
             };
 
         private static Dictionary<int, Chamber> ByIndex(params Chamber[] chambers) => chambers.ToDictionary(c => c.Index);
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!Try(condition))
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Timed out");
-                Thread.Sleep(50);
-            }
-        }
-
-        private static bool Try(Func<bool> condition)
-        {
-            try
-            {
-                return condition();
-            }
-            catch (InvalidOperationException)
-            {
-                // A collection changed by the agent's threads while it was read.
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// A TCP listener on 127.0.0.1 answering each request line with the given function; it can
-        /// be stopped (closing its connections) and started again on the same port.
-        /// </summary>
-        private class FakeSimServ : IDisposable
-        {
-            private readonly Func<JObject, string> answer;
-            private readonly List<TcpClient> clients = new List<TcpClient>();
-            private TcpListener listener;
-
-            public int Port { get; private set; }
-
-            public FakeSimServ(Func<JObject, string> answer)
-            {
-                this.answer = answer;
-                Start();
-            }
-
-            public void Start()
-            {
-                listener = new TcpListener(IPAddress.Loopback, Port);
-                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                listener.Start();
-                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                var current = listener;
-                new Thread(() => Accept(current)) { IsBackground = true }.Start();
-            }
-
-            private void Accept(TcpListener current)
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var client = current.AcceptTcpClient();
-                        lock (clients)
-                        {
-                            clients.Add(client);
-                        }
-                        new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                    }
-                }
-                catch (Exception)
-                {
-                    // Stopped.
-                }
-            }
-
-            private void Serve(TcpClient client)
-            {
-                try
-                {
-                    var reader = new StreamReader(client.GetStream());
-                    var writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        writer.WriteLine(answer(JObject.Parse(line)));
-                    }
-                }
-                catch (Exception)
-                {
-                    // Closed by Stop.
-                }
-            }
-
-            public void Stop()
-            {
-                listener.Stop();
-                lock (clients)
-                {
-                    clients.ForEach(client => client.Dispose());
-                    clients.Clear();
-                }
-            }
-
-            public void Dispose() => Stop();
-        }
 
         private class NoLogging : ILoggingProvider
         {

@@ -44,7 +44,7 @@ namespace ObriRa.DALNOLOR.Tests
             "session", TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(1), () => true, NullLoggerFactory.Instance, true);
 
         [Fact]
-        public void Registration_error_unauthorized_anywhere_or_forbidden_wins()
+        public void RegistrationErrorUnauthorizedAnywhereOrForbiddenWins()
         {
             var translator = new RegistrationErrorTranslator();
             var first = new GraphQLError { Message = "Gateway is already registered" };
@@ -54,7 +54,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Registration_error_otherwise_first_message_else_generic()
+        public void RegistrationErrorOtherwiseFirstMessageElseGeneric()
         {
             var translator = new RegistrationErrorTranslator();
 
@@ -63,7 +63,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Login_redirects_to_provider_and_return_with_token_logs_in_until_logout()
+        public void LoginRedirectsToProviderAndReturnWithTokenLogsInUntilLogout()
         {
             var redirect = Assert.IsType<RedirectResult>(Request().OnPostLogin());
             Assert.Contains("redirect_uri=http%3A%2F%2Flocalhost%3A5000%2FConfiguration", redirect.Url);
@@ -79,7 +79,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Login_token_outside_a_login_is_ignored()
+        public void LoginTokenOutsideALoginIsIgnored()
         {
             var page = Request("?access_token=token-1");
             page.OnGet();
@@ -87,7 +87,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Login_return_without_token_ends_the_login()
+        public void LoginReturnWithoutTokenEndsTheLogin()
         {
             Request().OnPostLogin();
             Request().OnGet();
@@ -99,7 +99,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Register_with_token_hands_the_web_api_answer_to_the_gateway_root()
+        public void RegisterWithTokenHandsTheWebApiAnswerToTheGatewayRoot()
         {
             LogIn("token-1");
             string authorization = null;
@@ -118,7 +118,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Register_sends_id_with_quotes_and_backslashes_intact_and_shows_unauthorized()
+        public void RegisterSendsIdWithQuotesAndBackslashesIntactAndShowsUnauthorized()
         {
             const string id = "simpati-gateway-a\"b\\c\\\"d";
             string received = null;
@@ -137,7 +137,7 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
-        public void Register_failing_on_the_server_shows_its_status()
+        public void RegisterFailingOnTheServerShowsItsStatus()
         {
             var error = Register(GatewayId, request => (500, ""));
 

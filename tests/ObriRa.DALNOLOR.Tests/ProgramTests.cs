@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.Azure.Devices.Client;
+using Microsoft.Extensions.Hosting;
+using Newtonsoft.Json.Linq;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Services;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Web;
+using Xunit;
+using static ObriRa.DALNOLOR.Tests.Polling;
+
+// The program works in the process-wide working folder, which other tests need as it is.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ObriRa.DALNOLOR.Tests
+{
+    /// <summary>
+    /// The web console with the agent, started in-process as Program.Main starts it, in a working
+    /// folder of its own, on a fake SimServ with one chamber and the IoT hub stand-in; it is up once
+    /// its timers are started. The agent reads appsettings.json beside the binaries (where
+    /// Program.Main makes that the working folder), so it is written there and restored afterwards,
+    /// like the rest of the process-wide state the program changes.
+    /// </summary>
+    public sealed class RunningProgram : IDisposable
+    {
+        private readonly string appSettings = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
+        private readonly string shipped;
+        private readonly string workingFolder = Directory.GetCurrentDirectory();
+        private readonly int servedPort = Startup.ServedPort;
+        private readonly FakeSimServ simServ = new FakeSimServ(request => FakeSimServ.Answer(request, new[] { ("CC-1", 28600) }));
+        internal readonly string Folder = Directory.CreateTempSubdirectory("program").FullName;
+        internal readonly IHost Host;
+        internal readonly HttpClient Http = new HttpClient();
+
+        public RunningProgram()
+        {
+            shipped = File.ReadAllText(appSettings);
+            var settings = JObject.Parse(shipped);
+            settings["SimServ"]["Port"] = simServ.Port;
+            File.WriteAllText(appSettings, settings.ToString());
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "log4net.config"), Path.Combine(Folder, "log4net.config"));
+            File.WriteAllText(Path.Combine(Folder, "gatewaysettings.json"), "{\"HardwareId\":\"hw1\",\"GatewaySettingsPerStage\":{\"Development\":{\"RegisteredGateways\":[" +
+                "{\"GatewayDeviceId\":\"simpati-gateway-SIM-1-hw1\",\"DeviceId\":\"gw-1\",\"HostName\":\"hub.local\",\"Token\":\"key-1\",\"TenantId\":\"tenant-1\"}]}}}");
+            Directory.CreateDirectory(Path.Combine(Folder, "logs"));
+            File.WriteAllText(Path.Combine(Folder, "logs", "agent_old.log"), "");
+            File.SetLastWriteTime(Path.Combine(Folder, "logs", "agent_old.log"), DateTime.Now.AddDays(-20));
+            File.WriteAllText(Path.Combine(Folder, "logs", "agent_new.log"), "");
+            Directory.SetCurrentDirectory(Folder);
+            IotHubStandIn.Folder = "";
+
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            Http.BaseAddress = new Uri($"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/");
+            port.Stop();
+            Host = Program.CreateWebHostBuilder(new[] { Http.BaseAddress.ToString() }).Build();
+            try
+            {
+                Host.StartAsync().Wait();
+                // Until the agent has composed its parts the API may answer 500: that answer is polled past too.
+                WaitFor(() => Http.GetAsync("api/agenthealthstatus").Result.Content.ReadAsStringAsync().Result.Contains("{\"name\":\"Timers Enabled\",\"value\":true}"), 30);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
+        }
+
+        internal string Get(string path) => Http.GetStringAsync(path).Result;
+
+        internal string[] HubLines() => File.ReadAllLines(Path.Combine(Folder, IotHubStandIn.EventLogFileName));
+
+        public void Dispose()
+        {
+            Host.StopAsync().Wait();
+            Host.Dispose();
+            simServ.Dispose();
+            File.WriteAllText(appSettings, shipped);
+            Directory.SetCurrentDirectory(workingFolder);
+            Directory.Delete(Folder, true);
+            // The other tests expect the program's static state as a new process has it.
+            typeof(Startup).GetProperty(nameof(Startup.ServedPort)).SetValue(null, servedPort);
+            foreach (var timer in typeof(TimersService).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+            {
+                timer.SetValue(null, null);
+            }
+        }
+    }
+
+    public class ProgramTests : IClassFixture<RunningProgram>
+    {
+        private readonly RunningProgram program;
+
+        public ProgramTests(RunningProgram program)
+        {
+            this.program = program;
+        }
+
+        [Fact]
+        public void StartupRegistersFirstThenReportsOnlineAndSendsMetadataAndProfiles()
+        {
+            int[] steps = null;
+            WaitFor(() => (steps = new[] { "chamber-token-request", "Chamber online", "device-meta-data", "chamber-profiles" }
+                .Select(step => Array.FindIndex(program.HubLines(), line => line.Contains(step))).ToArray()).All(step => step >= 0));
+
+            // The sends are asynchronous: only the registration comes surely before the others.
+            Assert.All(steps.Skip(1), step => Assert.True(step > steps[0]));
+        }
+
+        [Fact]
+        public void HomePageShowsTheFiveBlocks()
+        {
+            var html = program.Get("");
+
+            Assert.All(new[] { "agenthealthsummary", "agenthealthstatus", "servicehealthstatus", "gateway", "chamber" }, id => Assert.Contains($"<pre id=\"{id}\">", html));
+        }
+
+        [Fact]
+        public void ApisAnswerWithTheGatewayChamberAndHealth()
+        {
+            Assert.Contains("simpati-gateway-SIM-1-hw1", program.Get("api/gateway"));
+            Assert.Contains("CC-1", program.Get("api/chamber"));
+            Assert.Contains("Running Since", program.Get("api/agenthealthstatus"));
+            Assert.Contains("errorIncidentsByLatest\":[]", program.Get("api/agenthealthsummary"));
+            Assert.Contains("StartupService", program.Get("api/servicehealthstatus"));
+        }
+
+        [Fact]
+        public void ErrorPageShowsItsRequestId()
+        {
+            Assert.Matches("Request ID: <code>[^<]+</code>", program.Get("Error"));
+        }
+
+        [Fact]
+        public void HousekeepingAtStartDeletesOnlyOldLogFiles()
+        {
+            Assert.False(File.Exists(Path.Combine(program.Folder, "logs", "agent_old.log")));
+            Assert.True(File.Exists(Path.Combine(program.Folder, "logs", "agent_new.log")));
+        }
+    }
+
+    public class ProgramShutdownTests
+    {
+        [Fact]
+        public async Task StoppingTheHostStopsTheTimersAndReportsTheChamberOffline()
+        {
+            using var program = new RunningProgram();
+
+            await program.Host.StopAsync();
+
+            Assert.False(TimersService.TimersEnabled);
+            Assert.Contains(program.HubLines(), line => line.Contains("\"deviceId\":\"CC-1\"") && line.Contains("Chamber offline"));
+        }
+    }
+}
