@@ -19,7 +19,7 @@ namespace ObriRa.DALNOLOR.Tests
 {
     public class DevicesTests
     {
-        private readonly Logger logger = new Logger(new NoLogging());
+        private readonly Logger logger = new Logger(new NullLoggingProvider());
         private readonly ActiveIncidents incidents;
 
         public DevicesTests()
@@ -139,16 +139,5 @@ namespace ObriRa.DALNOLOR.Tests
             };
 
         private static Dictionary<int, Chamber> ByIndex(params Chamber[] chambers) => chambers.ToDictionary(c => c.Index);
-
-        private class NoLogging : ILoggingProvider
-        {
-            public void Log(string module, LogLevel logLevel, string message, object context = null)
-            {
-            }
-
-            public void LogTruncated(string module, LogLevel logLevel, string message, int maxChars)
-            {
-            }
-        }
     }
 }

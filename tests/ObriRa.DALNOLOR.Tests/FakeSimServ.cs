@@ -7,7 +7,9 @@ using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 using Xunit;
+using LogLevel = ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging.LogLevel;
 
 namespace ObriRa.DALNOLOR.Tests
 {
@@ -133,5 +135,14 @@ namespace ObriRa.DALNOLOR.Tests
                 return false;
             }
         }
+    }
+
+    /// <summary>
+    /// A logging provider that drops every entry.
+    /// </summary>
+    internal class NullLoggingProvider : ILoggingProvider
+    {
+        public void Log(string module, LogLevel logLevel, string message, object context = null) { }
+        public void LogTruncated(string module, LogLevel logLevel, string message, int maxChars) { }
     }
 }

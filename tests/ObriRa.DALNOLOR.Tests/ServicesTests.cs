@@ -195,12 +195,6 @@ namespace ObriRa.DALNOLOR.Tests
             public IEnumerable<ServiceHealthStatusIndicator> GetAllServiceHealthStatus() => builder.GetServiceStatus();
         }
 
-        private class NullLoggingProvider : ILoggingProvider
-        {
-            public void Log(string module, LogLevel logLevel, string message, object context = null) { }
-            public void LogTruncated(string module, LogLevel logLevel, string message, int maxChars) { }
-        }
-
         private class FakeDevices : IDeviceController
         {
             public readonly List<Chamber> Chambers = new List<Chamber>();
