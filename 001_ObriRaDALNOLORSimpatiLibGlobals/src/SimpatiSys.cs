@@ -51,13 +51,12 @@ namespace ObriRa.DALNOLOR.Simpati.Lib.Globals
                         return GetSimpatiSysEntry(SettableEntries.InstallPath);
 
                     // When the key or value is absent, Registry.GetValue returns null or the
-                    // default -1. The cast to string throws InvalidCastException if it gets the
-                    // boxed -1 rather than falling through.
-                    string tryPath1 = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1);
+                    // default -1; "as string" turns both into null, so the next try follows.
+                    string tryPath1 = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) as string;
                     if (Directory.Exists(tryPath1))
                         return tryPath1.EndsWith("\\") ? tryPath1 : tryPath1 + "\\";
 
-                    string tryPath2 = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1);
+                    string tryPath2 = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1) as string;
                     if (Directory.Exists(tryPath2))
                         return tryPath2.EndsWith("\\") ? tryPath2 : tryPath2 + "\\";
 
@@ -120,11 +119,11 @@ namespace ObriRa.DALNOLOR.Simpati.Lib.Globals
                 if (File.Exists(tryPath1))
                     return tryPath1;
 
-                string tryPath2 = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) + @"\SYSTEM\simpati.sys";
+                string tryPath2 = (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys";
                 if (File.Exists(tryPath2))
                     return tryPath2;
 
-                string tryPath3 = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1) + @"\SYSTEM\simpati.sys";
+                string tryPath3 = (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys";
                 if (File.Exists(tryPath3))
                     return tryPath3;
 
@@ -307,16 +306,16 @@ namespace ObriRa.DALNOLOR.Simpati.Lib.Globals
                         throw new Exception("This Entry is not settable in simpati.sys!");
                 }
 
-                // This probe order differs from PathToSimpatiSys because it skips the Wow6432Node
-                // key. A file found only there can be read but not written.
+                // The same probe order as PathToSimpatiSys, so a file that can be read can be written.
                 string path
                     = File.Exists(AppDomain.CurrentDomain.BaseDirectory + "simpati.sys") ? AppDomain.CurrentDomain.BaseDirectory + "simpati.sys" :
-                    File.Exists((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) + @"\SYSTEM\simpati.sys") ? (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) + @"\SYSTEM\simpati.sys" :
+                    File.Exists((Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys") ? (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys" :
+                    File.Exists((Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys") ? (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys" :
                     File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Simpati\SYSTEM\simpati.sys") ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Simpati\SYSTEM\simpati.sys" :
                     null;
 
                 if (path == null)
-                    throw new FileNotFoundException(string.Format("{0} \r\nTry1: {1} \r\nTry2: {2} \r\nTry3: {3}", new FileNotFoundException().Message, AppDomain.CurrentDomain.BaseDirectory + "simpati.sys", (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) + @"\SYSTEM\simpati.sys", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Simpati\SYSTEM\simpati.sys"));
+                    throw new FileNotFoundException(string.Format("{0} \r\nTry1: {1} \r\nTry2: {2} \r\nTry3: {3} \r\nTry4: {4}", new FileNotFoundException().Message, AppDomain.CurrentDomain.BaseDirectory + "simpati.sys", (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys", (Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\simpati", "", -1) as string) + @"\SYSTEM\simpati.sys", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Simpati\SYSTEM\simpati.sys"));
                 var lines = File.ReadAllLines(path);
                 var content = new StringBuilder();
 

@@ -29,6 +29,8 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Web
 			// The report is written into the stream, and the returned name becomes the download
 			// file name.
 			var diagnosticReportFileName = gatewayRootService.CreateDiagnosticReport(stream);
+			// Writing leaves the stream at its end; the download starts from the beginning.
+			stream.Position = 0;
 			
 			var result = new FileStreamResult(stream, "application/zip");
 			result.FileDownloadName = diagnosticReportFileName;

@@ -1,15 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Azure.Devices.Client;
 using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json.Linq;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.MessageQueuing;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Incidents;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Services;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.IO;
+using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Web;
 using Xunit;
 using static ObriRa.DALNOLOR.Tests.Polling;
@@ -61,8 +70,10 @@ namespace ObriRa.DALNOLOR.Tests
             try
             {
                 Host.StartAsync().Wait();
-                // Until the agent has composed its parts the API may answer 500: that answer is polled past too.
-                WaitFor(() => Http.GetAsync("api/agenthealthstatus").Result.Content.ReadAsStringAsync().Result.Contains("{\"name\":\"Timers Enabled\",\"value\":true}"), 30);
+                // Until the agent has composed its parts the API may answer 500: that answer is polled past too. The
+                // start-up's last step shows an info incident until all timers are started.
+                WaitFor(() => Http.GetAsync("api/agenthealthstatus").Result.Content.ReadAsStringAsync().Result.Contains("{\"name\":\"Timers Enabled\",\"value\":true}")
+                    && Http.GetAsync("api/agenthealthsummary").Result.Content.ReadAsStringAsync().Result.Contains("\"infoIncidentsByLatest\":[]"), 30);
             }
             catch
             {
@@ -137,6 +148,21 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
+        public void ToolsPageDownloadsTheDiagnosticReportZip()
+        {
+            var token = Regex.Match(program.Get("Tools"), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            var response = program.Http.PostAsync("Tools?handler=CreateDocument", new FormUrlEncodedContent(new Dictionary<string, string> { ["__RequestVerificationToken"] = token })).Result;
+
+            Assert.StartsWith("DiagnosticReport_", response.Content.Headers.ContentDisposition.FileName);
+            using var zip = new ZipFile(new MemoryStream(response.Content.ReadAsByteArrayAsync().Result));
+            Assert.Contains("logs/agent_new.log", zip.Cast<ZipEntry>().Select(entry => entry.Name));
+            using var health = new StreamReader(zip.GetInputStream(zip.GetEntry("HealthStatus.json")));
+            Assert.Contains("Timers Enabled", health.ReadToEnd());
+            using var chambers = new StreamReader(zip.GetInputStream(zip.GetEntry("Chambers.json")));
+            Assert.Contains("CC-1", chambers.ReadToEnd());
+        }
+
+        [Fact]
         public void HousekeepingAtStartDeletesOnlyOldLogFiles()
         {
             Assert.False(File.Exists(Path.Combine(program.Folder, "logs", "agent_old.log")));
@@ -155,6 +181,20 @@ namespace ObriRa.DALNOLOR.Tests
 
             Assert.False(TimersService.TimersEnabled);
             Assert.Contains(program.HubLines(), line => line.Contains("\"deviceId\":\"CC-1\"") && line.Contains("Chamber offline"));
+        }
+
+        [Fact]
+        public async Task ChamberOfflineUnsentWhileTheHubIsOfflineIsKeptInTheQueue()
+        {
+            using var program = new RunningProgram();
+            File.WriteAllText(Path.Combine(program.Folder, IotHubStandIn.OfflineFileName), "");
+
+            await program.Host.StopAsync();
+
+            var logger = new Logger(new NullLoggingProvider());
+            using var queue = new MessageQueue(new MessageQueueSerializerBinaryImpl(new SerializedBinaryObjectFile(Path.Combine(program.Folder, "PriorityMessageQueue.bin"))),
+                logger, new ActiveIncidents(new DateTimeProvider(), logger));
+            Assert.Contains(queue, message => Encoding.UTF8.GetString(message.GetBytes()).Contains("Chamber offline"));
         }
     }
 }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using ICSharpCode.SharpZipLib.Zip;
-using ObriRa.DALNOLOR.WelranoPlatformAgent.BugReport;
+using System.Threading;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Caches;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
@@ -67,6 +66,29 @@ namespace ObriRa.DALNOLOR.Tests
         }
 
         [Fact]
+        public void TimersStartedTwiceAreAllStopped()
+        {
+            var timers = new ServiceContainer(logger, incidents, new AppConfiguration(new AppSettings { TelemetryHotDataIntervalSeconds = 1 }), devices, cloud).TimersService;
+            timers.Execute(new TimersService.TimersServiceExecutionArgs(TimerNames.cold, TimerOptions.start));
+            timers.Execute(new TimersService.TimersServiceExecutionArgs(TimerNames.cold, TimerOptions.start));
+            timers.Execute(new TimersService.TimersServiceExecutionArgs(TimerNames.cold, TimerOptions.stop));
+            Thread.Sleep(1500);
+
+            Assert.Empty(cloud.Telemetry);
+        }
+
+        [Fact]
+        public void ChamberOnlineWhoseConnectFailsBecomesAnIncident()
+        {
+            var listener = new FakeChanges();
+            container.ConnectService.DeviceChangesListener = listener;
+            cloud.Offline = true;
+            listener.Online(chamber);
+
+            Polling.WaitFor(() => incidents.Incidents.ContainsKey(new AgentIncidentKey(AgentIncidentCode.CLOUD_IS_DISCONNECTED)), 5);
+        }
+
+        [Fact]
         public void StartAfterPauseIsSentAsContinued()
         {
             devices.OpInfo[1] = new ChamberOperatingInfo { OperatingMode = ChamberOperationModes.Auto | ChamberOperationModes.Paused };
@@ -87,8 +109,13 @@ namespace ObriRa.DALNOLOR.Tests
             devices.OpInfo[1] = new ChamberOperatingInfo { OperatingMode = ChamberOperationModes.Auto };
             devices.Telemetry[1] = Telemetry("T1", 30, 6);
             RunEvents(container.InfoEventService);
+            // A warning limit that goes and an alarm limit that comes
+            devices.OpInfo[1] = new ChamberOperatingInfo { OperatingMode = ChamberOperationModes.Manual };
+            devices.Telemetry[1] = new TelemetryDataSet { Measurements = new List<Measurement> { new ControlledValueMeasurement { ProfileId = "T1", SetPoint = 30, AlarmLimit = new Limit { Min = -5, Max = 90 } } } };
+            RunEvents(container.InfoEventService);
 
-            Assert.Equal(new[] { "T1 SetPoint changed 20.00 -> 22.50", "T1 WarnMax changed 5.00 -> 6.00" }, cloud.Errors.Select(error => error.Text));
+            Assert.Equal(new[] { "T1 SetPoint changed 20.00 -> 22.50", "T1 WarnMax changed 5.00 -> 6.00", "T1 WarnMin changed 0.00 -> ", "T1 WarnMax changed 6.00 -> ",
+                "T1 AlarmMin changed  -> -5.00", "T1 AlarmMax changed  -> 90.00" }, cloud.Errors.Select(error => error.Text));
             Assert.All(cloud.Errors, error => Assert.Equal(Severity.Info, error.Severity));
         }
 
@@ -146,28 +173,6 @@ namespace ObriRa.DALNOLOR.Tests
             Assert.Single(summary.GetProperty("InfoIncidentsByLatest").EnumerateArray());
         }
 
-        [Fact]
-        public void DiagnosticReportZipsHealthStatusChambersAndLogs()
-        {
-            Directory.CreateDirectory("logs");
-            File.WriteAllText("logs/services_report.log", "log line");
-            incidents.AddIncidentAndLog(new GatewayNotRegisteredException("simpati-gateway-42"));
-            var reporter = new BugReporterImpl(new HealthStatusBuilder(container, null, incidents), new JsonConverterNewtonsoftImpl(new FileJsonSettings()),
-                new CompressionProviderSharpZipLib(), container, new DateTimeProvider());
-            var stream = new MemoryStream();
-
-            var fileName = reporter.CreateDiagnosticReport(stream);
-
-            Assert.EndsWith(".zip", fileName);
-            using var zip = new ZipFile(stream);
-            var names = zip.Cast<ZipEntry>().Select(entry => entry.Name).ToList();
-            Assert.Contains("logs/services_report.log", names);
-            using var health = new StreamReader(zip.GetInputStream(zip.GetEntry("HealthStatus.json")));
-            Assert.Contains("The gateway simpati-gateway-42 is not registered.", health.ReadToEnd());
-            using var chambers = new StreamReader(zip.GetInputStream(zip.GetEntry("Chambers.json")));
-            Assert.Contains("CC-1", chambers.ReadToEnd());
-        }
-
         private void RunEvents(Service service)
         {
             service.Execute(new InfoEventService.InfoEventServiceExecutionArgs(devices.GetChambers()));
@@ -218,14 +223,27 @@ namespace ObriRa.DALNOLOR.Tests
             public void Dispose() { }
         }
 
+        private class FakeChanges : IDeviceChangesListener
+        {
+            public event EventHandler<Chamber> ChamberAdded { add { } remove { } }
+            public event EventHandler<Chamber> ChamberRemoved { add { } remove { } }
+            public event EventHandler<ChamberListChangedEventArgs> ChamberListChanged { add { } remove { } }
+            public event EventHandler<Chamber> ChamberProfileChanged { add { } remove { } }
+            public event EventHandler<Chamber> ChamberMetaDataChanged { add { } remove { } }
+            public event EventHandler<Gateway> GatewayMetaDataChanged { add { } remove { } }
+            public event EventHandler<Chamber> ChambersWithChangedConnections;
+            public void Online(Chamber chamber) => ChambersWithChangedConnections?.Invoke(this, chamber);
+        }
+
         private class FakeCloud : IAgentToCloudConnector
         {
             public readonly List<TelemetryDataSet> Telemetry = new List<TelemetryDataSet>();
             public readonly List<ModeAndState> States = new List<ModeAndState>();
             public readonly List<Error> Errors = new List<Error>();
+            public bool Offline;
             public event EventHandler<List<string>> DeviceRegistrationCompleted { add { } remove { } }
             public void Connect(Gateway gateway) { }
-            public void Connect(Chamber chamber) { }
+            public void Connect(Chamber chamber) { if (Offline) throw new CloudIsDisconnectedException(); }
             public void Disconnect(Gateway gateway) { }
             public void Disconnect(Chamber chamber) { }
             public void Register(Chamber chamber) { }

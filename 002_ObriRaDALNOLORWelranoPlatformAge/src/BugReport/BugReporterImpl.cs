@@ -51,11 +51,6 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.BugReport
             }
 
             compressionProvider.Compress(outputStream, entries);
-            // The caller hands the stream on for download, so it is rewound to the zip's start.
-            if (outputStream.CanSeek)
-            {
-                outputStream.Position = 0;
-            }
             return $"DiagnosticReport_{dateTimeProvider.UtcNow:yyyyMMdd_HHmmss}.zip";
         }
 

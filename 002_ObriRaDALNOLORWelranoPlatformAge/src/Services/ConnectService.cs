@@ -43,9 +43,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
         {
             if (chamber.Connected)
             {
-                // Runs on a thread-pool task so the event raiser isn't blocked. Exceptions thrown
-                // there are not observed here.
-                Task.Run(() => { Execute(chamber); });
+                // Runs on a thread-pool task so the event raiser isn't blocked. It runs through
+                // Execute, so a failed connect becomes an incident.
+                Task.Run(() => { Execute(new DeviceServiceExecutionArgs(chamber)); });
             }
         }
 

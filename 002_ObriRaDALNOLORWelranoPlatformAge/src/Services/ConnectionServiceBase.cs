@@ -22,7 +22,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             base.SubscribeToDeviceChanges(deviceChangesListener);
 
             deviceChangesListener.ChambersWithChangedConnections += OnChamberConnectionChanged;
-            // This handler is attached here but not detached in UnsubscribeFromDeviceChanges.
+            // Attached and detached together with the listener's handler.
             cloudConnector.DeviceRegistrationCompleted += OnDevicesRegistered;
         }
 
@@ -31,6 +31,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             base.UnsubscribeFromDeviceChanges(deviceChangesListener);
 
             deviceChangesListener.ChambersWithChangedConnections -= OnChamberConnectionChanged;
+            cloudConnector.DeviceRegistrationCompleted -= OnDevicesRegistered;
         }
 
         protected abstract void OnChamberConnectionChanged(Chamber chamber);

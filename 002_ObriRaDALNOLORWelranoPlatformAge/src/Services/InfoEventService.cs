@@ -147,14 +147,15 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
                     {
                         var p4 = previousProfile as DataModel.Interfaces.IHasWarnLimit; ;
                         // A limit present on only one side still counts as a change, because the
-                        // null-conditional access compares null with a value.
+                        // null-conditional access compares null with a value; the missing side is
+                        // left empty in the text.
                         if (p3.WarnLimit?.Min != p4.WarnLimit?.Min)
                         {
-                            infoEvents.Add(CreateInfoEvent(52003, FormatValueChangedText(currentProfile.ProfileId, "WarnMin", p4.WarnLimit.Min, p3.WarnLimit.Min)));
+                            infoEvents.Add(CreateInfoEvent(52003, FormatValueChangedText(currentProfile.ProfileId, "WarnMin", p4.WarnLimit?.Min, p3.WarnLimit?.Min)));
                         }
                         if (p4.WarnLimit?.Max != p3.WarnLimit?.Max)
                         {
-                            infoEvents.Add(CreateInfoEvent(52004, FormatValueChangedText(currentProfile.ProfileId, "WarnMax", p4.WarnLimit.Max, p3.WarnLimit.Max)));
+                            infoEvents.Add(CreateInfoEvent(52004, FormatValueChangedText(currentProfile.ProfileId, "WarnMax", p4.WarnLimit?.Max, p3.WarnLimit?.Max)));
                         }
                     }
 
@@ -164,11 +165,11 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 
                         if (p5.AlarmLimit?.Min != p6.AlarmLimit?.Min)
                         {
-                            infoEvents.Add(CreateInfoEvent(52005, FormatValueChangedText(currentProfile.ProfileId, "AlarmMin", p6.AlarmLimit.Min, p5.AlarmLimit.Min)));
+                            infoEvents.Add(CreateInfoEvent(52005, FormatValueChangedText(currentProfile.ProfileId, "AlarmMin", p6.AlarmLimit?.Min, p5.AlarmLimit?.Min)));
                         }
                         if (p6.AlarmLimit?.Max != p5.AlarmLimit?.Max)
                         {
-                            infoEvents.Add(CreateInfoEvent(52006, FormatValueChangedText(currentProfile.ProfileId, "AlarmMax", p6.AlarmLimit.Max, p5.AlarmLimit.Max)));
+                            infoEvents.Add(CreateInfoEvent(52006, FormatValueChangedText(currentProfile.ProfileId, "AlarmMax", p6.AlarmLimit?.Max, p5.AlarmLimit?.Max)));
                         }
                     }
 
@@ -205,9 +206,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 
         /// <summary>
         /// Example: profile "T1", previous 20, current 22.5 gives "T1 SetPoint changed 20.00 -&gt;
-        /// 22.50".
+        /// 22.50". A missing value (a limit that appeared or went) is left empty.
         /// </summary>
-        internal string FormatValueChangedText(string profileId, string valueType, double previousValue, double currentValue)
+        internal string FormatValueChangedText(string profileId, string valueType, double? previousValue, double? currentValue)
         {
             return string.Format(UsFormat, "{0} {1} changed {2:0.00} -> {3:0.00}", profileId, valueType, previousValue, currentValue);
         }

@@ -26,10 +26,11 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             // The listener is cleared first so device changes arriving during shutdown are no
             // longer passed on.
             DisableDeviceChangesListeners();
-            // Timers are stopped before the device and cloud connections are disposed.
+            // Timers are stopped first. The devices are reported offline while the device and
+            // cloud connections are still open, and only then are those disposed.
             StopTimerServices();
-            DisposeResources();
             DisconnectDevicesFromCloud();
+            DisposeResources();
         }
 
         private void DisableDeviceChangesListeners()

@@ -94,27 +94,31 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
         }
 
         /// <summary>
-        /// Each start builds a new timer and overwrites the field without stopping the previous
-        /// instance, so calling start twice leaves the first one unreachable here.
+        /// Each start stops the previous instance before it builds a new timer, so calling start
+        /// twice leaves only one timer running.
         /// </summary>
         private void StartTimers(TimerNames timerName)
         {
             if (timerName == TimerNames.all || timerName == TimerNames.devices)
             {
+                syncChamberListTimer?.Stop();
                 syncChamberListTimer = new SynchronizeChamberListTimer(serviceContainer, logger, deviceController);
                 syncChamberListTimer.Start();
             }
 
             if (timerName == TimerNames.all || timerName == TimerNames.events)
             {
+                eventsTimer?.Stop();
                 eventsTimer = new EventsTimer(serviceContainer, logger, deviceController);
                 eventsTimer.Start();
             }
 
             if (timerName == TimerNames.all || timerName == TimerNames.cold)
             {
+                coldDataTimer?.Stop();
                 coldDataTimer = new ScheduleArchivingTimer(serviceContainer.TelemetryDataService, logger, deviceController);
                 coldDataTimer.Start();
+                hotDataTimer?.Stop();
                 hotDataTimer = new TelemetryHotDataTimer(appConfiguration, serviceContainer, logger, deviceController);
                 hotDataTimer.Start();
             }
@@ -122,6 +126,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             // Benchmark is excluded from "all" here too.
             if (timerName == TimerNames.benchmark)
             {
+                benchmarkTimer?.Stop();
                 benchmarkTimer = new BenchmarkTimer(serviceContainer, logger, deviceController);
                 benchmarkTimer.Start();
             }

@@ -16,9 +16,10 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils
 
         internal void DoReadOperation(Action action)
         {
+            // Taken before the try, so a failed enter releases no lock that another call holds.
+            locker.EnterReadLock();
             try
             {
-                locker.EnterReadLock();
                 // A null action just takes and releases the lock.
                 action?.Invoke();
             }
@@ -30,9 +31,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils
 
         internal void DoWriteOperation(Action action)
         {
+            locker.EnterWriteLock();
             try
             {
-                locker.EnterWriteLock();
                 action?.Invoke();
             }
             finally

@@ -237,7 +237,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Web.Pages
 						RegistrationError = registrationErrorTranslator.GetRegistrationErrorMessage(result.Errors);
 						LogRegistrationError(gatewayId, responseTask.Result);
 					}
-					else if (result.Data.RegisterGateway.Connection == null || result.Data.RegisterGateway.TenantId == null)
+					else if (result.Data?.RegisterGateway?.Connection == null || result.Data.RegisterGateway.TenantId == null)
 					{
 						RegistrationError = "The response from the server was empty. If this happens again please contact support!";
 						LogRegistrationError(gatewayId, RegistrationError);

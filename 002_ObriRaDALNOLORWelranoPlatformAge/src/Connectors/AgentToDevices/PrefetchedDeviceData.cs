@@ -310,12 +310,13 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
                     foreach (var chamber in freshChambers)
                     {
                         chamber.DataRefreshedAt = DateTime.UtcNow;
-                        // Only the errors and archiving rate are copied onto cached chambers.
+                        // Only the errors, archiving rate and refresh time are copied onto cached chambers.
                         // Other fields keep their values until the next complete refresh.
                         if (chambersByIndex.ContainsKey(chamber.Index))
                         {
                             chambersByIndex[chamber.Index].Errors = chamber.Errors;
                             chambersByIndex[chamber.Index].ArchivingRateInSeconds = chamber.ArchivingRateInSeconds;
+                            chambersByIndex[chamber.Index].DataRefreshedAt = chamber.DataRefreshedAt;
                         }
                     }   
                 }

@@ -91,6 +91,10 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.Pro
             message.Properties.Add("gatewayDeviceId", gatewayDeviceId);
             message.Properties.Add("deviceId", deviceId);
             message.Properties.Add("type", DeviceMessageTypeUtils.GetDeviceMessagePropertyName(messageType));
+            // Each send is also a chance to flush queued messages, but only when
+            // CanProcessUnsentEvents allows it. It comes first, so the flush does not resend this
+            // message while it is still in flight.
+            ProcessUnsentEventsIfPossible(false);
             
             // High-priority messages go through the persistent queue and are resent after failure.
             // Low-priority ones are sent once and then forgotten.
@@ -103,9 +107,6 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.Pro
                 SendLowPriorityEvent(message);
             }
             LogMessageSent(messageType, debugMessageId, messageString);
-            // Each send is also a chance to flush queued messages, but only when
-            // CanProcessUnsentEvents allows it.
-            ProcessUnsentEventsIfPossible(false);
         }
 
         /// <summary>

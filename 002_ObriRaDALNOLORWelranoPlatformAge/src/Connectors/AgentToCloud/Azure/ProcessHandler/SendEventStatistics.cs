@@ -64,14 +64,14 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.Pro
             lock (statisticsCounterLock)
             {
                 NumEventsInTransition++;
+                StartMeasuringSendToReceive(message);
             }
-            StartMeasuringSendToReceive(message);
         }
 
         /// <summary>
         /// Any failure resets the consecutive-success count to 0, and with it the stable state,
-        /// unless the last error was long ago. The counters are locked, but the error fields and
-        /// the stability update are not.
+        /// unless the last error was long ago. The counters, the error fields, the measurement and
+        /// the stability update are all done under one lock.
         /// </summary>
         internal void OnSendMessageCompleted(Microsoft.Azure.Devices.Client.Message message, bool success)
         {
@@ -86,17 +86,17 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.Pro
                 {
                     NumSuccessfulConsecutiveMessages = 0;
                 }
-            }
             
-            StopMeasuringSendToReceive(message);
+                StopMeasuringSendToReceive(message);
             
-            if (!success)
-            {
-                NumEventsFailedSinceEmptyQueue++;
-                LastTimeHadError = dateTimeProvider.Now;
-            }
+                if (!success)
+                {
+                    NumEventsFailedSinceEmptyQueue++;
+                    LastTimeHadError = dateTimeProvider.Now;
+                }
 
-            UpdateCommunicationStable();
+                UpdateCommunicationStable();
+            }
         }
 
         internal void OnQueueEmptied()
