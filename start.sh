@@ -10,4 +10,4 @@ SIMSERV=$!
 dotnet stubs/WebApi/bin/Debug/net10.0/WebApi.dll http://127.0.0.1:7020 &
 WEBAPI=$!
 trap 'kill $SIMSERV $WEBAPI 2>/dev/null || true' EXIT
-dotnet 003_ObriRaDALNOLORWelranoPlatformAge/src/bin/Debug/net10.0/ObriRa.DALNOLOR.WelranoPlatformAgent.Web.dll "$@"
+dotnet src/ObriRa.DALNOLOR.WelranoPlatformAgent.Web/bin/Debug/net10.0/ObriRa.DALNOLOR.WelranoPlatformAgent.Web.dll "$@"
