@@ -62,10 +62,10 @@ namespace ObriRa.DALNOLOR.Tests
             Directory.SetCurrentDirectory(Folder);
             IotHubStandIn.Folder = "";
 
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            Http.BaseAddress = new Uri($"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/");
-            port.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Http.BaseAddress = new Uri($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/");
+            listener.Stop();
             Host = Program.CreateWebHostBuilder(new[] { Http.BaseAddress.ToString() }).Build();
             try
             {

@@ -21,11 +21,11 @@ namespace ObriRa.DALNOLOR.Simpati.Lib.Globals.Logging
 
         public override void Log(LogLevel logLevel, string message, object context = null)
         {
-            var loggerType = Assembly.GetEntryAssembly();
+            var entryAssembly = Assembly.GetEntryAssembly();
             // Frame 2 skips this method and Logger.Log, naming the logger after the caller of the
             // facade. Calling Log(Exception) adds another frame, so that path names Logger.Log
             // instead. Adding any wrapper shifts the name.
-            var logger = LogManager.GetLogger(loggerType, GetFullyQualifiedMethodName(new StackTrace().GetFrame(2).GetMethod()));
+            var logger = LogManager.GetLogger(entryAssembly, GetFullyQualifiedMethodName(new StackTrace().GetFrame(2).GetMethod()));
 
             LogIfEnabled(logger, logLevel, message);
 

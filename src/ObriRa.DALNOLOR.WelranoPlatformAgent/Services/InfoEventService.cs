@@ -131,45 +131,45 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
                     var currentProfile = currentTelemetry.Measurements[i];
                     var previousProfile = previousTelemetry.Measurements[i];
 
-                    if (currentProfile is DataModel.Interfaces.IHasSetPoint p1)
+                    if (currentProfile is DataModel.Interfaces.IHasSetPoint currentSetPointProfile)
                     {
-                        var p2 = previousProfile as DataModel.Interfaces.IHasSetPoint;
+                        var previousSetPointProfile = previousProfile as DataModel.Interfaces.IHasSetPoint;
 
                         // An exact double comparison, so any change at all raises an event, even
                         // one that disappears when rounded to two decimals in the text.
-                        if (p1.SetPoint != p2.SetPoint)
+                        if (currentSetPointProfile.SetPoint != previousSetPointProfile.SetPoint)
                         {
-                            infoEvents.Add(CreateInfoEvent(52002, FormatValueChangedText(currentProfile.ProfileId, "SetPoint", p2.SetPoint, p1.SetPoint)));
+                            infoEvents.Add(CreateInfoEvent(52002, FormatValueChangedText(currentProfile.ProfileId, "SetPoint", previousSetPointProfile.SetPoint, currentSetPointProfile.SetPoint)));
                         }
                     }
 
-                    if (currentProfile is DataModel.Interfaces.IHasWarnLimit p3)
+                    if (currentProfile is DataModel.Interfaces.IHasWarnLimit currentWarnLimitProfile)
                     {
-                        var p4 = previousProfile as DataModel.Interfaces.IHasWarnLimit; ;
+                        var previousWarnLimitProfile = previousProfile as DataModel.Interfaces.IHasWarnLimit; ;
                         // A limit present on only one side still counts as a change, because the
                         // null-conditional access compares null with a value; the missing side is
                         // left empty in the text.
-                        if (p3.WarnLimit?.Min != p4.WarnLimit?.Min)
+                        if (currentWarnLimitProfile.WarnLimit?.Min != previousWarnLimitProfile.WarnLimit?.Min)
                         {
-                            infoEvents.Add(CreateInfoEvent(52003, FormatValueChangedText(currentProfile.ProfileId, "WarnMin", p4.WarnLimit?.Min, p3.WarnLimit?.Min)));
+                            infoEvents.Add(CreateInfoEvent(52003, FormatValueChangedText(currentProfile.ProfileId, "WarnMin", previousWarnLimitProfile.WarnLimit?.Min, currentWarnLimitProfile.WarnLimit?.Min)));
                         }
-                        if (p4.WarnLimit?.Max != p3.WarnLimit?.Max)
+                        if (previousWarnLimitProfile.WarnLimit?.Max != currentWarnLimitProfile.WarnLimit?.Max)
                         {
-                            infoEvents.Add(CreateInfoEvent(52004, FormatValueChangedText(currentProfile.ProfileId, "WarnMax", p4.WarnLimit?.Max, p3.WarnLimit?.Max)));
+                            infoEvents.Add(CreateInfoEvent(52004, FormatValueChangedText(currentProfile.ProfileId, "WarnMax", previousWarnLimitProfile.WarnLimit?.Max, currentWarnLimitProfile.WarnLimit?.Max)));
                         }
                     }
 
-                    if (currentProfile is DataModel.Interfaces.IHasAlarmLimit p5)
+                    if (currentProfile is DataModel.Interfaces.IHasAlarmLimit currentAlarmLimitProfile)
                     {
-                        var p6 = previousProfile as DataModel.Interfaces.IHasAlarmLimit;
+                        var previousAlarmLimitProfile = previousProfile as DataModel.Interfaces.IHasAlarmLimit;
 
-                        if (p5.AlarmLimit?.Min != p6.AlarmLimit?.Min)
+                        if (currentAlarmLimitProfile.AlarmLimit?.Min != previousAlarmLimitProfile.AlarmLimit?.Min)
                         {
-                            infoEvents.Add(CreateInfoEvent(52005, FormatValueChangedText(currentProfile.ProfileId, "AlarmMin", p6.AlarmLimit?.Min, p5.AlarmLimit?.Min)));
+                            infoEvents.Add(CreateInfoEvent(52005, FormatValueChangedText(currentProfile.ProfileId, "AlarmMin", previousAlarmLimitProfile.AlarmLimit?.Min, currentAlarmLimitProfile.AlarmLimit?.Min)));
                         }
-                        if (p6.AlarmLimit?.Max != p5.AlarmLimit?.Max)
+                        if (previousAlarmLimitProfile.AlarmLimit?.Max != currentAlarmLimitProfile.AlarmLimit?.Max)
                         {
-                            infoEvents.Add(CreateInfoEvent(52006, FormatValueChangedText(currentProfile.ProfileId, "AlarmMax", p6.AlarmLimit?.Max, p5.AlarmLimit?.Max)));
+                            infoEvents.Add(CreateInfoEvent(52006, FormatValueChangedText(currentProfile.ProfileId, "AlarmMax", previousAlarmLimitProfile.AlarmLimit?.Max, currentAlarmLimitProfile.AlarmLimit?.Max)));
                         }
                     }
 

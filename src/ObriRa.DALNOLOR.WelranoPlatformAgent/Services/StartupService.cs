@@ -80,8 +80,8 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 
             // Assumes the device controller is a PrefetchedDeviceData; any other type gives null
             // and Startup() throws.
-            var deviceClass = deviceController as PrefetchedDeviceData;
-            deviceClass.Startup();
+            var prefetchedDeviceData = deviceController as PrefetchedDeviceData;
+            prefetchedDeviceData.Startup();
 
             // Polls every 100 ms with no timeout, so startup waits indefinitely if the gateway
             // never becomes ready.
@@ -142,9 +142,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             if (connectedChambers.Count() > 0)
                 serviceContainer.ConnectService.Execute(new DeviceService.DeviceServiceExecutionArgs(connectedChambers));
 
-            var disonnectedChambers = allChambers.Where(chmb => chmb.Connected == false);
-            if (disonnectedChambers.Count() > 0)
-                serviceContainer.DisconnectService.Execute(new DeviceService.DeviceServiceExecutionArgs(disonnectedChambers));
+            var disconnectedChambers = allChambers.Where(chmb => chmb.Connected == false);
+            if (disconnectedChambers.Count() > 0)
+                serviceContainer.DisconnectService.Execute(new DeviceService.DeviceServiceExecutionArgs(disconnectedChambers));
 
             activeIncidents.RemoveIncidentAndLog(incident.Key);
             logger.Log("Main", LogLevel.Info, "Connection to cloud successful!", null);

@@ -189,9 +189,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
         public List<Device> GetAllDevices()
         {
             // The gateway is always the first element, followed by the supported chambers.
-            var currentChambersAndTheirProfiles = new List<Device> { GetGateway() };
-            currentChambersAndTheirProfiles.AddRange(GetChambers());
-            return currentChambersAndTheirProfiles;
+            var devices = new List<Device> { GetGateway() };
+            devices.AddRange(GetChambers());
+            return devices;
         }
 
         /// <summary>
@@ -324,9 +324,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
 
         internal bool IsChamberSupported(ChamberInfo chamberInfo)
         {
-            var supportedChamberTypes = appConfiguration.AppSettings.SupportedControllerTypes;
+            var supportedControllerTypes = appConfiguration.AppSettings.SupportedControllerTypes;
             // An empty configured list means every controller type is accepted.
-            return supportedChamberTypes.Count == 0 || supportedChamberTypes.Contains(chamberInfo.ControllerType);
+            return supportedControllerTypes.Count == 0 || supportedControllerTypes.Contains(chamberInfo.ControllerType);
         }
 
         public virtual void StartChamber(int index)

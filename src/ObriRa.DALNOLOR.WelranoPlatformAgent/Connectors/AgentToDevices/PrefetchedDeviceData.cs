@@ -236,8 +236,8 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
             // change, gateway metadata, chamber metadata and profiles.
             foreach (var chamber in changes.ChambersWithChangedConnections)
             {
-                var trueOrFalse = chamber.Connected ? "online" : "offline";
-                logger.Log("Agent2Devices", LogLevel.Debug, "Chamber " + trueOrFalse + ". Invoke changed connection for device " + chamber.DeviceId + ".");
+                var onlineOrOffline = chamber.Connected ? "online" : "offline";
+                logger.Log("Agent2Devices", LogLevel.Debug, "Chamber " + onlineOrOffline + ". Invoke changed connection for device " + chamber.DeviceId + ".");
                 ChambersWithChangedConnections?.Invoke(this, chamber);
             }
                 

@@ -52,10 +52,10 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Timers.Archiving
             long ticksPerSecond = TimeSpan.FromSeconds(1).Ticks;
 
             // determine the datetime, where the tasks is supposed to run
-            long nowRoundedTicks = Convert.ToInt64(Math.Floor(TimeSpan.FromTicks(initialTime.Ticks).TotalSeconds))
-                                   + intervalSeconds;
-            long moduloSeconds = nowRoundedTicks % intervalSeconds;
-            long executionTimestampInSeconds = nowRoundedTicks - moduloSeconds;
+            long roundedSecondsPlusInterval = Convert.ToInt64(Math.Floor(TimeSpan.FromTicks(initialTime.Ticks).TotalSeconds))
+                                              + intervalSeconds;
+            long moduloSeconds = roundedSecondsPlusInterval % intervalSeconds;
+            long executionTimestampInSeconds = roundedSecondsPlusInterval - moduloSeconds;
             // The result is already whole seconds, so the following millisecond removal subtracts
             // zero.
             DateTime executionTime = new DateTime(executionTimestampInSeconds * ticksPerSecond);

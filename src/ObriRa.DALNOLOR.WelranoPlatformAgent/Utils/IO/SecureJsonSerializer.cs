@@ -26,7 +26,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.IO
         /// <summary>
         /// Creates the signable object that is returned when the stored data is empty.
         /// </summary>
-        protected abstract ISignable CreateEmptyAssFallback();
+        protected abstract ISignable CreateEmptyAsFallback();
         protected abstract string ToJson(ISignable messageList);
 
         public void Clear()
@@ -43,7 +43,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.IO
             // Null and empty content both mean no stored queue and never reach the subclass
             // parser.
             if (serialized == null || serialized.Length == 0)
-                return CreateEmptyAssFallback();
+                return CreateEmptyAsFallback();
 
             return Deserialize(serialized);
         }

@@ -13,11 +13,10 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging
         /// <summary>
         /// String representation of list elements.
         /// </summary>
-        public static string ToString<Chamber>(this IEnumerable<Chamber> list, string separator)
+        public static string ToString<T>(this IEnumerable<T> list, string separator)
         {
-            // Chamber is a type parameter here, so any sequence is accepted. A separator is added
-            // only once the builder holds text. Empty leading elements therefore get none: with
-            // "," the sequence "", "a" gives "a".
+            // Any sequence is accepted. A separator is added only once the builder holds text.
+            // Empty leading elements therefore get none: with "," the sequence "", "a" gives "a".
             var builder = new StringBuilder();
 
             foreach (object obj in list)

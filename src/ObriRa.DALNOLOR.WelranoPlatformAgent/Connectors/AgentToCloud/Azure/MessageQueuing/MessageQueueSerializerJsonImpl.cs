@@ -13,7 +13,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud.Azure.Mes
 			return SerializableMessageList.FromJson(serialized);
 		}
 
-		protected override ISignable CreateEmptyAssFallback()
+		protected override ISignable CreateEmptyAsFallback()
 		{
 			return new SerializableMessageList();
 		}
