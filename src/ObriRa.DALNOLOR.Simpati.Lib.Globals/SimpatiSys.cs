@@ -102,7 +102,6 @@ namespace ObriRa.DALNOLOR.Simpati.Lib.Globals
                 // the wrong text.
                 return lines.Where(line => line.Contains(entryKey))
                     .Select(line => line.Substring(entryKey.Length)) // remove everything before the searched entry e.g. remove :VersNr:
-                    .Select(values => values)
                     .FirstOrDefault();
             }
         }

@@ -145,7 +145,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 
                     if (currentProfile is DataModel.Interfaces.IHasWarnLimit currentWarnLimitProfile)
                     {
-                        var previousWarnLimitProfile = previousProfile as DataModel.Interfaces.IHasWarnLimit; ;
+                        var previousWarnLimitProfile = previousProfile as DataModel.Interfaces.IHasWarnLimit;
                         // A limit present on only one side still counts as a change, because the
                         // null-conditional access compares null with a value; the missing side is
                         // left empty in the text.
@@ -186,7 +186,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
         private bool IsProfileStructureChanged(TelemetryDataSet currentTelemetry, TelemetryDataSet previousTelemetry)
         {
             return (currentTelemetry.Measurements?.Count != previousTelemetry.Measurements?.Count) ||
-                    IsProfileIDsChanged(currentTelemetry.Measurements, previousTelemetry.Measurements); ;
+                    IsProfileIDsChanged(currentTelemetry.Measurements, previousTelemetry.Measurements);
         }
 
         private bool IsProfileIDsChanged(List<DataModel.Measurements.Measurement> measurements1, List<DataModel.Measurements.Measurement> measurements2)
@@ -215,9 +215,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 
         private Error CreateInfoEvent(int errorId, string text)
         {
-            var infoEvent = new Error(errorId, text, Severity.Info, Source.Gateway);
-
-            return infoEvent;
+            return new Error(errorId, text, Severity.Info, Source.Gateway);
         }
 
         private void CompleteEventAndSend(Chamber chamber, Error infoEvent)

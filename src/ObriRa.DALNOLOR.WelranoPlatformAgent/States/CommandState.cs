@@ -1,4 +1,3 @@
-using System;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Resources;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
 
@@ -26,9 +25,9 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.States
         public override string GetTranslation()
         {
             var text = $"{CommandName}: {GetTranslationString()}";
-            // Formatting with an empty array still runs, so a translation holding a placeholder
+            // Formatting with no arguments still runs, so a translation holding a placeholder
             // like {0} throws FormatException when Data is null or empty.
-            return Data != null && Data.Length != 0 ? string.Format(text, Data) : string.Format(text, Array.Empty<object>());
+            return Data != null && Data.Length != 0 ? string.Format(text, Data) : string.Format(text);
         }
     }
 

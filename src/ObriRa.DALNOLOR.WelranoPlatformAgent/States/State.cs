@@ -1,4 +1,3 @@
-using System;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils;
 
 namespace ObriRa.DALNOLOR.WelranoPlatformAgent.States
@@ -10,7 +9,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.States
         /// Data fills the translation's placeholders; with no Data any placeholder in the text
         /// makes string.Format throw.
         /// </summary>
-        public virtual string GetTranslation() => Data != null && Data.Length != 0 ? string.Format(GetTranslationString(), Data) : string.Format(GetTranslationString(), Array.Empty<object>());
+        public virtual string GetTranslation() => Data != null && Data.Length != 0 ? string.Format(GetTranslationString(), Data) : string.Format(GetTranslationString());
         protected abstract string GetTranslationString();
     }
 }

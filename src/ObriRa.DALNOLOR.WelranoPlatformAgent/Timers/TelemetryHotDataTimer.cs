@@ -47,7 +47,6 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Timers
                 TelemetryDataType = TelemetryDataSetType.Monitoring
             };
 
-            var deviceController = this.deviceController;
             var chambers = deviceController.GetChambers();
 
             return new TelemetryDataServiceExecutionArgs(context, chambers);

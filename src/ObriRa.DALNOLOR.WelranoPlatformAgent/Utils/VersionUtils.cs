@@ -18,8 +18,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Utils
         {
             // This reads the file version resource of the executing assembly's file. It can be
             // null when that resource is absent.
-            string version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
-            return version;
+            return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
         }
 
         /// <summary>

@@ -78,16 +78,13 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
                 DotnetVersion = TryGetDotnetVersion(),
                 AgentVersion = TryGetAssemblyVersion()
             };
-            var gateway = new Gateway(GetGatewaySerialNumber(installationInfo), numChambers, installationInfo.NumLicences, versions);
-
-            return gateway;
+            return new Gateway(GetGatewaySerialNumber(installationInfo), numChambers, installationInfo.NumLicences, versions);
         }
 
         private GatewaySerialNumber GetGatewaySerialNumber(InstallationInfo installationInfo)
         {
             var hardwareId = hardwareIdFactory.Get();
-            var gatewaySerialNumber = new GatewaySerialNumber(installationInfo.SerialNumber, hardwareId);
-            return gatewaySerialNumber;
+            return new GatewaySerialNumber(installationInfo.SerialNumber, hardwareId);
         }
 
         private string TryGetOsVersion()
@@ -235,7 +232,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
 
         internal Chamber CreateChamber(GatewaySerialNumber gatewaySerialNumber, ChamberInfo chamberInfo, ChamberOperatingInfo chamberOperatingInfo, IAgentToDevicesConnector connector)
         {
-            var chamber = new Chamber
+            return new Chamber
             {
                 Index = chamberInfo.Index,
                 Name = chamberInfo.Name?.Trim() ?? "",
@@ -249,7 +246,6 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
                 Connected = IsChamberConnected(chamberOperatingInfo.OperatingState),
                 ArchivingRateInSeconds = chamberInfo.ArchivingRateInSeconds
             };
-            return chamber;
         }
 
         private List<Profile> CreateProfiles(ChamberInfo chamberInfo, IAgentToDevicesConnector connector)

@@ -59,7 +59,6 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Timers.Archiving
             // Failures such as an unreachable device controller are logged; the next tick retries.
             try
             {
-                var deviceController = this.deviceController;
                 var chambers = deviceController.GetChambers();
 
                 foreach (var chamber in chambers)

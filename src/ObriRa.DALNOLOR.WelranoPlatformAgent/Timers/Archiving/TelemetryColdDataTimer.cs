@@ -5,8 +5,6 @@ using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Services;
 using static ObriRa.DALNOLOR.WelranoPlatformAgent.Services.TelemetryDataService;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Utils.Logging;
-using Convert = System.Convert;
-using TimeSpan = System.TimeSpan;
 
 namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Timers.Archiving
 {
