@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
+using ObriRa.DALNOLOR.Simpati.Lib.Globals;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Caches;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
@@ -126,7 +127,7 @@ namespace ObriRa.DALNOLOR.Tests
             devices.Telemetry[1] = Telemetry("T2", 22.5, 6);
             RunEvents(container.InfoEventService);
 
-            Assert.Equal(52001, Assert.Single(cloud.Errors).Id);
+            Assert.Equal((int)MSG_ID.WPAGENT_PROFILE_STRUCTURE_CHANGED, Assert.Single(cloud.Errors).Id);
         }
 
         [Fact]

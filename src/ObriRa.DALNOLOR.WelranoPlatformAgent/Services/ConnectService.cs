@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using ObriRa.DALNOLOR.Simpati.Lib.Globals;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
@@ -34,7 +35,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
                 cloudConnector.Connect(ExpectDeviceToBeChamber(device));
                 // Sent only after the connect call returns, so a failed connect produces no online
                 // event.
-                SendInfoEvent(device, 52007, "Chamber online");
+                SendInfoEvent(device, (int)MSG_ID.WPAGENT_CHAMBER_CONNECTED, "Chamber online");
             }
             LastDataTransmittedAt = DateTime.UtcNow;
         }

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using ObriRa.DALNOLOR.Simpati.Lib.Globals;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.DataModel;
@@ -39,7 +40,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
         {
             foreach (Chamber c in allChambers)
             {
-                SendInfoEvent(c, 52008, "Chamber offline"); // Apparently it is important to send InfoEvents BEFORE D2C disconnect
+                SendInfoEvent(c, (int)MSG_ID.WPAGENT_CHAMBER_DISCONNECTED, "Chamber offline"); // Apparently it is important to send InfoEvents BEFORE D2C disconnect
             }
             // Blocks the calling thread, including the task started from a connection change.
             Thread.Sleep(1000);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
+using ObriRa.DALNOLOR.Simpati.Lib.Globals;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToCloud;
 using ObriRa.DALNOLOR.WelranoPlatformAgent.Constants;
@@ -120,7 +121,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
             // unrelated profiles. In that case only the single structure event is raised.
             if (IsProfileStructureChanged(currentTelemetry, previousTelemetry))
             {
-                infoEvents.Add(CreateInfoEvent(52001, "Profile structure has changed"));
+                infoEvents.Add(CreateInfoEvent((int)MSG_ID.WPAGENT_PROFILE_STRUCTURE_CHANGED, "Profile structure has changed"));
             }
             else
             {
@@ -139,7 +140,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
                         // one that disappears when rounded to two decimals in the text.
                         if (currentSetPointProfile.SetPoint != previousSetPointProfile.SetPoint)
                         {
-                            infoEvents.Add(CreateInfoEvent(52002, FormatValueChangedText(currentProfile.ProfileId, "SetPoint", previousSetPointProfile.SetPoint, currentSetPointProfile.SetPoint)));
+                            infoEvents.Add(CreateInfoEvent((int)MSG_ID.WPAGENT_SET_POINT_CHANGED, FormatValueChangedText(currentProfile.ProfileId, "SetPoint", previousSetPointProfile.SetPoint, currentSetPointProfile.SetPoint)));
                         }
                     }
 
@@ -151,11 +152,11 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
                         // left empty in the text.
                         if (currentWarnLimitProfile.WarnLimit?.Min != previousWarnLimitProfile.WarnLimit?.Min)
                         {
-                            infoEvents.Add(CreateInfoEvent(52003, FormatValueChangedText(currentProfile.ProfileId, "WarnMin", previousWarnLimitProfile.WarnLimit?.Min, currentWarnLimitProfile.WarnLimit?.Min)));
+                            infoEvents.Add(CreateInfoEvent((int)MSG_ID.WPAGENT_WARN_MIN_CHANGED, FormatValueChangedText(currentProfile.ProfileId, "WarnMin", previousWarnLimitProfile.WarnLimit?.Min, currentWarnLimitProfile.WarnLimit?.Min)));
                         }
                         if (previousWarnLimitProfile.WarnLimit?.Max != currentWarnLimitProfile.WarnLimit?.Max)
                         {
-                            infoEvents.Add(CreateInfoEvent(52004, FormatValueChangedText(currentProfile.ProfileId, "WarnMax", previousWarnLimitProfile.WarnLimit?.Max, currentWarnLimitProfile.WarnLimit?.Max)));
+                            infoEvents.Add(CreateInfoEvent((int)MSG_ID.WPAGENT_WARN_MAX_CHANGED, FormatValueChangedText(currentProfile.ProfileId, "WarnMax", previousWarnLimitProfile.WarnLimit?.Max, currentWarnLimitProfile.WarnLimit?.Max)));
                         }
                     }
 
@@ -165,11 +166,11 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Services
 
                         if (currentAlarmLimitProfile.AlarmLimit?.Min != previousAlarmLimitProfile.AlarmLimit?.Min)
                         {
-                            infoEvents.Add(CreateInfoEvent(52005, FormatValueChangedText(currentProfile.ProfileId, "AlarmMin", previousAlarmLimitProfile.AlarmLimit?.Min, currentAlarmLimitProfile.AlarmLimit?.Min)));
+                            infoEvents.Add(CreateInfoEvent((int)MSG_ID.WPAGENT_ALARM_MIN_CHANGED, FormatValueChangedText(currentProfile.ProfileId, "AlarmMin", previousAlarmLimitProfile.AlarmLimit?.Min, currentAlarmLimitProfile.AlarmLimit?.Min)));
                         }
                         if (previousAlarmLimitProfile.AlarmLimit?.Max != currentAlarmLimitProfile.AlarmLimit?.Max)
                         {
-                            infoEvents.Add(CreateInfoEvent(52006, FormatValueChangedText(currentProfile.ProfileId, "AlarmMax", previousAlarmLimitProfile.AlarmLimit?.Max, currentAlarmLimitProfile.AlarmLimit?.Max)));
+                            infoEvents.Add(CreateInfoEvent((int)MSG_ID.WPAGENT_ALARM_MAX_CHANGED, FormatValueChangedText(currentProfile.ProfileId, "AlarmMax", previousAlarmLimitProfile.AlarmLimit?.Max, currentAlarmLimitProfile.AlarmLimit?.Max)));
                         }
                     }
 

@@ -517,27 +517,27 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
 
         internal string GetChamberTypeName(int chamberType)
         {
-            switch (chamberType)
+            switch ((CHAMBERTYPE)chamberType)
             {
-                case 1:
+                case CHAMBERTYPE.CHB_ART_TEMP:
                     return "temperature";
-                case 2:
+                case CHAMBERTYPE.CHB_ART_KLIMA:
                     return "climate";
-                case 3:
+                case CHAMBERTYPE.CHB_ART_2SCHOCK:
                     return "2-stress";
-                case 4:
+                case CHAMBERTYPE.CHB_ART_3SCHOCK:
                     return "3-stress";
-                case 5:
+                case CHAMBERTYPE.CHB_ART_BIO_LR:
                     return "bio-light-ctrl";
-                case 6:
+                case CHAMBERTYPE.CHB_ART_BIO:
                     return "bio-light-stg";
-                case 7:
+                case CHAMBERTYPE.CHB_ART_SALZ:
                     return "salt";
-                case 8:
+                case CHAMBERTYPE.CHB_ART_OFEN_LT:
                     return "oven";
-                case 9:
+                case CHAMBERTYPE.CHB_ART_DATALOGGER:
                     return "datalogger";
-                case 10:
+                case CHAMBERTYPE.CHB_ART_BALANCE:
                     return "balance";
                 default:
                     return "unknown";
