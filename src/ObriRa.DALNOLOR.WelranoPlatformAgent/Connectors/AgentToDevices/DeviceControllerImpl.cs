@@ -473,7 +473,7 @@ namespace ObriRa.DALNOLOR.WelranoPlatformAgent.Connectors.AgentToDevices
                 var source = errorInfo.Id < 50000 ? Source.Controller : Source.Agent;
                 var error = new Error(errorInfo.Id, (errorInfo.Text ?? "").Trim(), severity, source);
                 errors.Add(error);
-            };
+            }
             return errors;
         }
 
